@@ -1,0 +1,15 @@
+using System;
+using Ed.Core.Json2DotnetTypes;
+
+namespace Ed.Eto {
+  /// <summary>
+  /// This EventArgs is meant for internal use, and will not be revealed via the Eto Editor class.
+  /// </summary>
+  internal class ContentChangedWithKeyInputEventArgs: EventArgs {
+    public ContentChangedWithKeyInputEvent ContentChangedWithKeyInputEvent { get; set; }
+
+    public ContentChangedWithKeyInputEventArgs(ContentChangedWithKeyInputEvent contentChangedWithKeyInputEvent) {
+      ContentChangedWithKeyInputEvent = contentChangedWithKeyInputEvent;
+    }
+  }
+}

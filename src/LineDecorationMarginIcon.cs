@@ -1,0 +1,3 @@
+namespace Ed.Eto {
+    public enum LineDecorationMarginIcon { Debug, Error, None }
+}

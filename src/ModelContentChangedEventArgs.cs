@@ -1,0 +1,18 @@
+/*
+ * Wraps a ModelContentChangedEvent in EventArgs so editor content changes can reach ordinary .NET
+ * event handlers.
+ */
+namespace Ed.Eto
+{
+    using System;
+    using Ed.Core.Json2DotnetTypes;
+    internal class ModelContentChangedEventArgs : EventArgs
+    {
+        public ModelContentChangedEvent ModelContentChangedEvent { get; set; }
+
+        public ModelContentChangedEventArgs(ModelContentChangedEvent modelContentChangedEvent)
+        {
+            this.ModelContentChangedEvent = modelContentChangedEvent;
+        }
+    }
+}
