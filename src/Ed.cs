@@ -763,7 +763,7 @@ namespace Ed.Eto {
         public Task<IList<(IList<string>, int, int, int, int, bool)>>
         FindMatchesAsync(string searchString, bool isRegex,
                     bool matchCase, bool directionBackwards = false) {
-            return getAsync(async () => {
+            return getAsync<IList<(IList<string>, int, int, int, int, bool)>>(async () => {
                 var (matches, currentMatch) =
                     await Window.ActiveTextEditor.Document
                         .FindMatchesAsync(searchString, isRegex, matchCase,

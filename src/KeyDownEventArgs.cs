@@ -4,7 +4,7 @@
 namespace Ed.Eto
 {
     using System;
-    using Ed.Core.Json2DotnetTypes;
+    using global::Ed.Core.Json2DotnetTypes;
     internal class KeyDownEventArgs : EventArgs
     {
         public KeyboardEvent KeyboardEvent { get; set; }

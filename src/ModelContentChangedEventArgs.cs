@@ -5,7 +5,7 @@
 namespace Ed.Eto
 {
     using System;
-    using Ed.Core.Json2DotnetTypes;
+    using global::Ed.Core.Json2DotnetTypes;
     internal class ModelContentChangedEventArgs : EventArgs
     {
         public ModelContentChangedEvent ModelContentChangedEvent { get; set; }

@@ -9,7 +9,7 @@ namespace Ed.Eto.forms
     using System.Collections.Generic;
     using global::Eto.Forms;
     using global::Eto.Drawing;
-    using Ed.Common;
+    using global::Ed.Common;
 
 
     internal class AutocompleteWindow : FloatingForm

@@ -12,7 +12,7 @@ namespace Ed.Eto.forms
     using System.Linq;
     using global::Eto.Drawing;
     using global::Eto.Forms;
-    using Ed.Common;
+    using global::Ed.Common;
 
     class SignatureHelpDrawable : Drawable
     {

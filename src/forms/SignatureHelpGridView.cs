@@ -11,7 +11,7 @@ namespace Ed.Eto.forms
     using System.Collections.ObjectModel;
     using System.Linq;
     using global::Eto.Forms;
-    using Ed.Common;
+    using global::Ed.Common;
 
     class SignatureHelpGridView : GridView
     {

@@ -1,0 +1,45 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Eto.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Ed.Eto.Tests {
+    // Runs the Eto application on its own thread with a real Ed in a Form; tests run their calls on
+    // that thread.
+    public class EdFixture : IDisposable {
+        public Ed Ed { get; private set; }
+        public Form Form { get; private set; }
+        readonly Thread thread;
+
+        public EdFixture() {
+            var started = new TaskCompletionSource<bool>();
+            thread = new Thread(() => {
+                var app = new Application(global::Eto.Platforms.Gtk);
+                Ed = new Ed("python", enableBreakpointSupport: true);
+                Form = new Form { ClientSize = new global::Eto.Drawing.Size(800, 600), Content = Ed };
+                app.Initialized += (s, e) => started.SetResult(true);
+                app.Run(Form);
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            started.Task.Wait();
+            Run(() => Ed.ExecuteScriptAsync("return 1")).Wait();
+        }
+
+        // Runs f on the Eto thread.
+        public static Task<T> Run<T>(Func<Task<T>> f) => Application.Instance.InvokeAsync(f).Unwrap();
+
+        public static Task Run(Func<Task> f) => Application.Instance.InvokeAsync(f).Unwrap();
+
+        // Evaluates an expression in the page.
+        public Task<string> Eval(string expression) => Run(() => Ed.ExecuteScriptAsync($"return {expression};"));
+
+        public void Dispose() => Application.Instance.AsyncInvoke(() => Application.Instance.Quit());
+    }
+
+    [CollectionDefinition("Ed")]
+    public class EdCollection : ICollectionFixture<EdFixture> { }
+}
