@@ -381,8 +381,10 @@ namespace Ed.Eto {
             get => lineNumbersEnabled;
         }
 
-        public Task<(bool, int)> SetIndentationSettingsBasedOnContentAsync() {
-            return Task.FromResult((true, 4));
+        public async Task<(bool, int)> SetIndentationSettingsBasedOnContentAsync() {
+            var (changed, detectedTabSize, insertSpaces) = await Window.ActiveTextEditor.Options.DetectIndentationAsync();
+            (tabSize, replaceTabsWithSpaces) = (detectedTabSize, insertSpaces);
+            return (changed, detectedTabSize);
         }
 
         public Task NormalizeIndentationAsync() {
