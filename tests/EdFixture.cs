@@ -37,6 +37,15 @@ namespace Ed.Eto.Tests {
         // Evaluates an expression in the page.
         public Task<string> Eval(string expression) => Run(() => Ed.ExecuteScriptAsync($"return {expression};"));
 
+        // Evaluates an expression until it is true (the page works asynchronously); gives the last value.
+        public async Task<string> WaitFor(string expression) {
+            var value = "";
+            for (var i = 0; i < 50 && (value = await Eval(expression)) != "true"; i++) {
+                await Task.Delay(100);
+            }
+            return value;
+        }
+
         public void Dispose() => Application.Instance.AsyncInvoke(() => Application.Instance.Quit());
     }
 
