@@ -191,6 +191,7 @@ namespace Ed.Eto {
             if (e.IsKeyDown((Keys)64, Keys.Shift | Keys.Alt | Keys.Control) ||
                 e.IsKeyDown((Keys)64, Keys.Shift | Keys.Alt | Keys.Control | Keys.Application)) {
                 ResetFontSize();
+                e.Handled = true;
                 return;
             }
 
@@ -198,6 +199,7 @@ namespace Ed.Eto {
             if (e.IsKeyDown((Keys)85, Keys.Shift | Keys.Control) ||
                 e.IsKeyDown((Keys)61, Keys.Shift | Keys.Alt | Keys.Control)) {
                 IncreaseFontSize();
+                e.Handled = true;
                 return;
             }
 
@@ -206,6 +208,7 @@ namespace Ed.Eto {
                 e.IsKeyDown((Keys)75, Keys.Control) ||
                 e.IsKeyDown((Keys)62, Keys.Shift | Keys.Alt | Keys.Control)) {
                 DecreaseFontSize();
+                e.Handled = true;
             }
         }
 

@@ -46,6 +46,25 @@ namespace Ed.Eto.Tests {
             return value;
         }
 
+        // Real input through xdotool, e.g. Xdotool("type", "abc"), Xdotool("key", "ctrl+minus").
+        public static async Task Xdotool(params string[] args) {
+            var p = System.Diagnostics.Process.Start("xdotool", args);
+            await p.WaitForExitAsync();
+            await Task.Delay(300);
+        }
+
+        // Clicks the page at a point given by a JavaScript expression of {x, y} in page coordinates.
+        public async Task ClickAt(string pointExpression) {
+            var point = (await Eval($"(p => p.x + ' ' + p.y)({pointExpression})")).Split(' ');
+            var origin = await Run(() => Task.FromResult(Ed.PointToScreen(new global::Eto.Drawing.PointF(0, 0))));
+            await Xdotool("mousemove", ((int)(origin.X + float.Parse(point[0]))).ToString(), ((int)(origin.Y + float.Parse(point[1]))).ToString(), "click", "1");
+        }
+
+        // Clicks into the text at a line and column.
+        public Task ClickText(int line, int column) => ClickAt(
+            $"(c => ({{ x: ed.editor.getDomNode().getBoundingClientRect().left + c.left + 1, y: ed.editor.getDomNode().getBoundingClientRect().top + c.top + c.height / 2 }}))" +
+            $"(ed.editor.getScrolledVisiblePosition({{ lineNumber: {line}, column: {column} }}))");
+
         public void Dispose() => Application.Instance.AsyncInvoke(() => Application.Instance.Quit());
     }
 

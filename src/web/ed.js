@@ -210,9 +210,13 @@ window.ed = (function () {
 
     /******** Actions, key bindings, context menu ********/
 
-    ed.GetSupportedActions = () => editor.getSupportedActions().map(a => tuple(a.id, a.label));
+    // The editor's own actions carry its id as a prefix: "<editor id>:<action id>".
+    ed.GetSupportedActions = () => editor.getSupportedActions().map(a => tuple(a.id.replace(editor.getId() + ':', ''), a.label));
 
-    ed.TriggerAction = actionId => editor.trigger('ed', actionId, null);
+    ed.TriggerAction = actionId => {
+        const action = editor.getAction(actionId) || editor.getAction(editor.getId() + ':' + actionId);
+        return action ? action.run() && true : editor.trigger('ed', actionId, null);
+    };
 
     ed.DisableBrowserContextMenu = () => editor.updateOptions({ contextmenu: false });
 
