@@ -267,7 +267,7 @@ window.ed = (function () {
         ed.find.matches = matches;
         ed.find.decorations = model.deltaDecorations(ed.find.decorations, highlight
             ? matches.map(m => ({ range: m.range, options: { className: 'findMatch', stickiness: 1 } })) : []);
-        if (matches.length === 0) return tuple(null, null);
+        if (matches.length === 0) return tuple(null, tuple(null, null));
         const selection = editor.getSelection();
         const current = directionBackwards
             ? matches.filter(m => monaco.Position.isBefore(m.range.getStartPosition(), selection.getEndPosition())).pop() || matches[matches.length - 1]
