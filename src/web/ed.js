@@ -390,11 +390,11 @@ window.ed = (function () {
         return 'rgb(' + rgb.map(c => Math.round(c + (255 - c) * percent / 100)).join(',') + ')';
     }
 
-    // A CSS class with the given background colour.
-    function backgroundClass(color) {
+    // A CSS class with the given background colour and, for the text after a line, content.
+    function backgroundClass(color, content) {
         const name = 'ed-bg-' + (styleCount++);
         const style = document.createElement('style');
-        style.textContent = '.' + name + ' { background-color: ' + color + ' !important; }';
+        style.textContent = '.' + name + (content ? '::after { content: ' + JSON.stringify(content) + '; ' : ' { ') + 'background-color: ' + color + ' !important; }';
         document.head.appendChild(style);
         return name;
     }
@@ -406,12 +406,13 @@ window.ed = (function () {
         editor.updateOptions({ glyphMargin: true });
         const end = model.getLineMaxColumn(lineNumber);
         const shown = message.length > messageMaxDisplayLength ? message.substr(0, messageMaxDisplayLength) + '…' : message;
-        const ids = model.deltaDecorations([], [
+        // Text after the line is shown for the editor's own decorations.
+        const ids = editor.deltaDecorations([], [
             { range: range(lineNumber, 1, lineNumber, 1), options: { isWholeLine: true, className: backgroundClass(lineBgColor), glyphMarginClassName: icons[icon] } },
         ].concat(message ? [{
             range: range(lineNumber, end, lineNumber, end),
             options: {
-                after: { content: '  ' + shown + ' ', inlineClassName: 'ed-msg ' + backgroundClass(messageBgColor) },
+                afterContentClassName: 'ed-msg ' + backgroundClass(messageBgColor, shown),
                 hoverMessage: hoverMessage ? { value: hoverMessage } : null
             }
         }] : []));
@@ -429,7 +430,7 @@ window.ed = (function () {
     const clearLineDecorations = (kind, lineNumber) => Object.keys(ed.lineDecorations[kind])
         .filter(line => lineNumber === -1 || +line === lineNumber)
         .forEach(line => {
-            model.deltaDecorations(ed.lineDecorations[kind][line], []);
+            editor.deltaDecorations(ed.lineDecorations[kind][line], []);
             delete ed.lineDecorations[kind][line];
         });
 
