@@ -314,8 +314,9 @@ window.ed = (function () {
         const selection = editor.getSelection();
         const match = model.findMatches(searchString, false, isRegex, matchCase, null, true).find(m => m.range.equalsRange(selection));
         if (match) {
-            edit(match.range, replacementFor(match, replacementString));
-            editor.setPosition(model.getPositionAt(model.getOffsetAt(match.range.getStartPosition()) + replacementFor(match, replacementString).length));
+            const replacement = replacementFor(match, replacementString);
+            edit(match.range, replacement);
+            editor.setPosition(model.getPositionAt(model.getOffsetAt(match.range.getStartPosition()) + replacement.length));
         }
         ed.FindNextMatch(searchString, isRegex, matchCase, false);
     };
