@@ -50,24 +50,39 @@ namespace Ed.Eto.Tests {
 
         [Fact]
         public async Task IndentationIsNormalizedAndDetected() {
+            const string modelIndentation = "(o => o.tabSize + ' ' + o.insertSpaces)(ed.editor.getModel().getOptions())";
             await EdFixture.Run(async () => {
+                ed.TabSize = 3;
                 ed.InsertSpaces = true;
-                ed.TabSize = 4;
-                await ed.SetTextAsync("if a:\n\tb\n\t  c");
-                await ed.NormalizeIndentationAsync();
-                Assert.Equal("if a:\n    b\n      c", await ed.GetTextAsync());
+                ed.WhitespaceVisible = true;
+                await ed.GetTextAsync();
+            });
+            Assert.Equal("3 true", await f.Eval(modelIndentation));
+            await EdFixture.Run(async () => {
+                ed.TabSize = 2;
+                ed.WhitespaceVisible = false;
+                await ed.SetTextAsync("");
+            });
+            await f.ClickText(1, 1);
+            await EdFixture.Xdotool("key", "Tab");
+            await EdFixture.Run(async () => {
+                Assert.Equal("  ", await ed.GetTextAsync());
+
+                await ed.SetTextAsync("if a:\n\tb\n\tc\n\t\td");
+                Assert.True((await ed.SetIndentationSettingsBasedOnContentAsync()).Item1);
+                Assert.False(ed.InsertSpaces);
+                ed.TabSize = 3;
+                Assert.Equal((false, 3), await ed.SetIndentationSettingsBasedOnContentAsync());
 
                 await ed.SetTextAsync("if a:\n  b\n  c\n    d");
                 Assert.Equal((true, 2), await ed.SetIndentationSettingsBasedOnContentAsync());
                 Assert.Equal(2, ed.TabSize);
                 Assert.True(ed.InsertSpaces);
 
-                await ed.SetTextAsync("if a:\n\tb\n\tc\n\t\td");
-                Assert.True((await ed.SetIndentationSettingsBasedOnContentAsync()).Item1);
-                Assert.False(ed.InsertSpaces);
-                Assert.Equal((false, 2), await ed.SetIndentationSettingsBasedOnContentAsync());
-                ed.InsertSpaces = true;
                 ed.TabSize = 4;
+                await ed.SetTextAsync("if a:\n\tb\n\t  c");
+                await ed.NormalizeIndentationAsync();
+                Assert.Equal("if a:\n    b\n      c", await ed.GetTextAsync());
             });
         }
 

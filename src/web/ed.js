@@ -107,9 +107,16 @@ window.ed = (function () {
 
     ed.SetLanguageId = languageId => monaco.editor.setModelLanguage(model, languageId);
 
-    ed.SetTabSize = tabSize => model.updateOptions({ tabSize: tabSize });
+    // The editor's own options hold the indentation too, with its detection off, so that later
+    // option changes re-apply it to the model; the indent size follows the tab size.
+    function setIndentation(options) {
+        editor.updateOptions(Object.assign({ detectIndentation: false }, options));
+        model.updateOptions(options);
+    }
 
-    ed.SetInsertSpaces = insertSpaces => model.updateOptions({ insertSpaces: insertSpaces });
+    ed.SetTabSize = tabSize => setIndentation({ tabSize: tabSize, indentSize: tabSize });
+
+    ed.SetInsertSpaces = insertSpaces => setIndentation({ insertSpaces: insertSpaces });
 
     ed.SetReadOnly = readOnly => editor.updateOptions({ readOnly: readOnly });
 
@@ -126,6 +133,7 @@ window.ed = (function () {
         const before = model.getOptions();
         model.detectIndentation(before.insertSpaces, before.tabSize);
         const after = model.getOptions();
+        setIndentation({ tabSize: after.tabSize, indentSize: after.tabSize, insertSpaces: after.insertSpaces });
         return tuple(before.tabSize !== after.tabSize || before.insertSpaces !== after.insertSpaces, after.tabSize, after.insertSpaces);
     };
 
