@@ -110,11 +110,12 @@ window.ed = (function () {
     // The editor's own options hold the indentation too, with its detection off, so that later
     // option changes re-apply it to the model; the indent size follows the tab size.
     function setIndentation(options) {
+        if (options.tabSize) options.indentSize = options.tabSize;
         editor.updateOptions(Object.assign({ detectIndentation: false }, options));
         model.updateOptions(options);
     }
 
-    ed.SetTabSize = tabSize => setIndentation({ tabSize: tabSize, indentSize: tabSize });
+    ed.SetTabSize = tabSize => setIndentation({ tabSize: tabSize });
 
     ed.SetInsertSpaces = insertSpaces => setIndentation({ insertSpaces: insertSpaces });
 
@@ -133,7 +134,7 @@ window.ed = (function () {
         const before = model.getOptions();
         model.detectIndentation(before.insertSpaces, before.tabSize);
         const after = model.getOptions();
-        setIndentation({ tabSize: after.tabSize, indentSize: after.tabSize, insertSpaces: after.insertSpaces });
+        setIndentation({ tabSize: after.tabSize, insertSpaces: after.insertSpaces });
         return tuple(before.tabSize !== after.tabSize || before.insertSpaces !== after.insertSpaces, after.tabSize, after.insertSpaces);
     };
 
