@@ -28,6 +28,13 @@ namespace Ed.Eto {
                 TestEdCommandOptionsChanged(null, e);
         }
 
+        // The static event would keep a disposed editor alive, so the editor leaves it on Dispose.
+        EventHandler<EventArgs> edCommandOptionsChanged;
+        protected override void Dispose(bool disposing) {
+            TestEdCommandOptionsChanged -= edCommandOptionsChanged;
+            base.Dispose(disposing);
+        }
+
         public static bool EdSetToUseBuiltInAC = false;
 
         public static bool AlwaysShowAutocompletions = false;
@@ -142,7 +149,7 @@ namespace Ed.Eto {
             alwaysShowAutocompletions = UseExternalAC ? AlwaysShowAutocompletions : edOpts.alwaysShowAutocompletions;
             alwaysShowSignatureHelp = UseExternalAC ? AlwaysShowSignatureHelp : edOpts.alwaysShowSignatureHelp;
 
-            TestEdCommandOptionsChanged += (s, e) => {
+            TestEdCommandOptionsChanged += edCommandOptionsChanged = (s, e) => {
                 triggers = Triggers;
                 alwaysShowAutocompletions = AlwaysShowAutocompletions;
                 alwaysShowSignatureHelp = AlwaysShowSignatureHelp;
@@ -216,14 +223,11 @@ namespace Ed.Eto {
             if (EditorIsInitialized && e.IsMainFrame) {
                 e.Cancel = true;
             }
-
-            if (!EditorIsInitialized) {
-                InitializeEditor();
-            }
         }
 
         void Ed_DocumentLoaded(object sender, WebViewLoadedEventArgs e) {
             if (!EditorIsInitialized) {
+                InitializeEditor();
                 OnEditorInitialized(EventArgs.Empty);
             }
         }
@@ -1430,7 +1434,7 @@ namespace Ed.Eto {
                   pos.column - 1);
                 if (openParenExists) {
                     if (previousOpenParenOffsetOnLine == (0, 0) ||
-                       openParenOffset != previousOpenParenOffsetOnLine.Item2) {
+                       (pos.lineNumber, openParenOffset) != previousOpenParenOffsetOnLine) {
                         var code = await GetTextAsync();
                         var offsetInCode = await GetOffsetAtPositionAsync(pos.lineNumber, 0) + openParenOffset + 1;
                         var (sigHelpStartLine, sigHelpStartChar,

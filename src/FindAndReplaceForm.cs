@@ -103,7 +103,7 @@ namespace Ed.Eto {
 						Items={ "Direction", directionRadioButtonList } },
 						new StackLayout {
 						Spacing=5,
-						Items={ "Options", matchCaseChk } },
+						Items={ "Options", matchCaseChk, matchWholeWordChk, multilineChk } },
 						new StackLayout {
 						Spacing=5,
 						Items={ "Use", useRadioButtonList } }}},

@@ -2,7 +2,8 @@
  * Keeps the search options and match state behind a find-and-replace panel and raises
  * PropertyChanged so bound controls refresh. The real searching, stepping, replacing and highlight
  * clearing happen in six delegates that the owner supplies to the constructor. Changing regex
- * mode, case or whole-word starts FindInAllAsync again. That method stores the returned match
+ * mode, case or whole-word starts FindInAllAsync again (a whole-word text search is sent as a
+ * regex). That method stores the returned match
  * list, takes the entry flagged as selected and then raises the count and availability
  * notifications. ReplaceAsync replaces all matches or the selected one and then searches again;
  * with no selection it only steps to a match. Notification names are taken from lambda expressions
@@ -16,14 +17,15 @@ namespace Ed.Eto
     using System.Linq;
     using System.Linq.Expressions;
     using System.Reflection;
+    using System.Text.RegularExpressions;
     using System.Threading.Tasks;
 
     internal class FindAndReplaceViewModel : INotifyPropertyChanged
     {
         /// <summary>
-        /// Called with the search text, the regex flag, match case and the inverted direction (true
-        /// when descending); the last bool of each returned tuple marks the match the editor has
-        /// selected.
+        /// Called with the search text (a regex for a whole-word search), the regex flag, match case
+        /// and the inverted direction (true when descending); the last bool of each returned tuple
+        /// marks the match the editor has selected.
         /// </summary>
         Func<string, bool, bool, bool, Task<IList<(IList<string>, int, int, int, int, bool)>>> findMatches;
         Func<string, bool, bool, Task<(IList<string>, int, int, int, int)>> findNextMatch;
@@ -106,6 +108,12 @@ namespace Ed.Eto
 
         public bool SearchWithoutRegex => this.TextOrRegex == 0;
 
+        // A whole-word text search runs as a regex: the escaped text between word boundaries.
+        private bool SearchWholeWords => MatchWholeWord && SearchWithoutRegex && SearchTextExists;
+
+        private string SearchPattern => SearchWholeWords
+            ? $@"\b{Regex.Replace(this.SearchText, @"[\\^$.*+?()[\]{}|/]", @"\$&")}\b"
+            : this.SearchText;
 
         private bool matchCase;
 
@@ -186,8 +194,8 @@ namespace Ed.Eto
         public async Task FindInAllAsync()
         {
             this.matches = await this.findMatches(
-                this.SearchText,
-                SearchWithRegex, MatchCase, !SearchAscending);
+                SearchPattern,
+                SearchWithRegex || SearchWholeWords, MatchCase, !SearchAscending);
 
             if (MatchesExist)
             {
@@ -224,9 +232,9 @@ namespace Ed.Eto
             (IList<string>, int, int, int, int) matchSelected;
             // A SearchDirection of 1 steps forward; any other value steps backward.
             if (SearchAscending)
-                matchSelected = await this.findNextMatch(SearchText, SearchWithRegex, MatchCase);
+                matchSelected = await this.findNextMatch(SearchPattern, SearchWithRegex || SearchWholeWords, MatchCase);
             else
-                matchSelected = await this.findPreviousMatch(SearchText, SearchWithRegex, MatchCase);
+                matchSelected = await this.findPreviousMatch(SearchPattern, SearchWithRegex || SearchWholeWords, MatchCase);
 
             SelectedMatch = matchSelected;
         }

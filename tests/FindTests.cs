@@ -62,6 +62,10 @@ namespace Ed.Eto.Tests {
                 vm.MatchCase = true;
                 await vm.FindInAllAsync();
                 Assert.Equal("3 hits", vm.MatchCountText);
+                vm.MatchWholeWord = true;
+                await vm.FindInAllAsync();
+                Assert.Equal("1 hit", vm.MatchCountText);
+                vm.MatchWholeWord = false;
 
                 vm.SearchDirection = 1;
                 await vm.FindNextOrPreviousMatch();

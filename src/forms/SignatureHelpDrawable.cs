@@ -33,8 +33,8 @@ namespace Ed.Eto.forms
         protected override void OnPaint(PaintEventArgs e)
         {
             // Fonts are created anew on every paint, at size 12.
-            var fontRegular = new Font(SystemFont.Default, 12);
-            var fontBold = new Font(fontRegular.Family, 12, FontStyle.Bold);
+            using var fontRegular = new Font(SystemFont.Default, 12);
+            using var fontBold = new Font(fontRegular.Family, 12, FontStyle.Bold);
 
 
             var retVal = new FormattedText();
