@@ -111,6 +111,8 @@ namespace Ed.Eto
         // A whole-word text search runs as a regex: the escaped text between word boundaries.
         private bool SearchWholeWords => MatchWholeWord && SearchWithoutRegex && SearchTextExists;
 
+        private bool SearchPatternIsRegex => SearchWithRegex || SearchWholeWords;
+
         private string SearchPattern => SearchWholeWords
             ? $@"\b{Regex.Replace(this.SearchText, @"[\\^$.*+?()[\]{}|/]", @"\$&")}\b"
             : this.SearchText;
@@ -195,7 +197,7 @@ namespace Ed.Eto
         {
             this.matches = await this.findMatches(
                 SearchPattern,
-                SearchWithRegex || SearchWholeWords, MatchCase, !SearchAscending);
+                SearchPatternIsRegex, MatchCase, !SearchAscending);
 
             if (MatchesExist)
             {
@@ -232,9 +234,9 @@ namespace Ed.Eto
             (IList<string>, int, int, int, int) matchSelected;
             // A SearchDirection of 1 steps forward; any other value steps backward.
             if (SearchAscending)
-                matchSelected = await this.findNextMatch(SearchPattern, SearchWithRegex || SearchWholeWords, MatchCase);
+                matchSelected = await this.findNextMatch(SearchPattern, SearchPatternIsRegex, MatchCase);
             else
-                matchSelected = await this.findPreviousMatch(SearchPattern, SearchWithRegex || SearchWholeWords, MatchCase);
+                matchSelected = await this.findPreviousMatch(SearchPattern, SearchPatternIsRegex, MatchCase);
 
             SelectedMatch = matchSelected;
         }

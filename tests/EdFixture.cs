@@ -53,17 +53,19 @@ namespace Ed.Eto.Tests {
             await Task.Delay(300);
         }
 
-        // Clicks the page at a point given by a JavaScript expression of {x, y} in page coordinates.
-        public async Task ClickAt(string pointExpression) {
-            var point = (await Eval($"(p => p.x + ' ' + p.y)({pointExpression})")).Split(' ');
-            var origin = await Run(() => Task.FromResult(Ed.PointToScreen(new global::Eto.Drawing.PointF(0, 0))));
+        // Clicks the page of ed (the fixture's by default) at a point given by a JavaScript
+        // expression of {x, y} in page coordinates.
+        public async Task ClickAt(string pointExpression, Ed ed = null) {
+            ed ??= Ed;
+            var point = (await Run(() => ed.ExecuteScriptAsync($"return (p => p.x + ' ' + p.y)({pointExpression});"))).Split(' ');
+            var origin = await Run(() => Task.FromResult(ed.PointToScreen(new global::Eto.Drawing.PointF(0, 0))));
             await Xdotool("mousemove", ((int)(origin.X + float.Parse(point[0]))).ToString(), ((int)(origin.Y + float.Parse(point[1]))).ToString(), "click", "1");
         }
 
         // Clicks into the text at a line and column.
-        public Task ClickText(int line, int column) => ClickAt(
+        public Task ClickText(int line, int column, Ed ed = null) => ClickAt(
             $"(c => ({{ x: ed.editor.getDomNode().getBoundingClientRect().left + c.left + 1, y: ed.editor.getDomNode().getBoundingClientRect().top + c.top + c.height / 2 }}))" +
-            $"(ed.editor.getScrolledVisiblePosition({{ lineNumber: {line}, column: {column} }}))");
+            $"(ed.editor.getScrolledVisiblePosition({{ lineNumber: {line}, column: {column} }}))", ed);
 
         public void Dispose() => Application.Instance.AsyncInvoke(() => Application.Instance.Quit());
     }

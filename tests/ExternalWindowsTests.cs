@@ -56,9 +56,7 @@ namespace Ed.Eto.Tests {
             // A call on another line whose "(" is at the same column is asked for anew.
             await EdFixture.Xdotool("key", "End", "Return");
             await EdFixture.Xdotool("type", "g(2, ");
-            var point = (await EdFixture.Run(() => ed.ExecuteScriptAsync("const r = ed.editor.getDomNode().getBoundingClientRect(), " +
-                "c = ed.editor.getScrolledVisiblePosition({ lineNumber: 3, column: 5 }); return (r.left + c.left + 1) + ' ' + (r.top + c.top + c.height / 2)"))).Split(' ');
-            await EdFixture.Xdotool("mousemove", ((int)(origin.X + float.Parse(point[0]))).ToString(), ((int)(origin.Y + float.Parse(point[1]))).ToString(), "click", "1");
+            await f.ClickText(3, 5, ed);
             await Task.Delay(800);
             Assert.Equal(3, await EdFixture.Run(() => Task.FromResult(sigWindow.PositionWhenSigHelpProvided().line)));
             await EdFixture.Run(() => { form.Close(); return Task.CompletedTask; });
