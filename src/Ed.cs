@@ -195,25 +195,25 @@ namespace Ed.Eto {
             logger?.Invoke(e.KeyData.ToString() + " " + e.Key.ToString());
 
             // Reset font size to the value with which the editor was initialized.
-            if (e.IsKeyDown((Keys)64, Keys.Shift | Keys.Alt | Keys.Control) ||
-                e.IsKeyDown((Keys)64, Keys.Shift | Keys.Alt | Keys.Control | Keys.Application)) {
+            if (e.IsKeyDown(Keys.Right, Keys.Shift | Keys.Alt | Keys.Control) ||
+                e.IsKeyDown(Keys.Right, Keys.Shift | Keys.Alt | Keys.Control | Keys.Application)) {
                 ResetFontSize();
                 e.Handled = true;
                 return;
             }
 
             // Increase font size.
-            if (e.IsKeyDown((Keys)85, Keys.Shift | Keys.Control) ||
-                e.IsKeyDown((Keys)61, Keys.Shift | Keys.Alt | Keys.Control)) {
+            if (e.IsKeyDown(Keys.Equal, Keys.Shift | Keys.Control) ||
+                e.IsKeyDown(Keys.Up, Keys.Shift | Keys.Alt | Keys.Control)) {
                 IncreaseFontSize();
                 e.Handled = true;
                 return;
             }
 
             // Decrease font size.
-            if (e.IsKeyDown((Keys)49, Keys.Control) ||
-                e.IsKeyDown((Keys)75, Keys.Control) ||
-                e.IsKeyDown((Keys)62, Keys.Shift | Keys.Alt | Keys.Control)) {
+            if (e.IsKeyDown(Keys.Minus, Keys.Control) ||
+                e.IsKeyDown(Keys.Subtract, Keys.Control) ||
+                e.IsKeyDown(Keys.Down, Keys.Shift | Keys.Alt | Keys.Control)) {
                 DecreaseFontSize();
                 e.Handled = true;
             }
@@ -576,7 +576,7 @@ namespace Ed.Eto {
 
         bool verticalScrollbarEnabled = false;
         public bool VerticalScrollbarEnabled {
-            set => Window.ActiveTextEditor.Options.SetVercicalScrollbarEnabledAsync(verticalScrollbarEnabled = value, verticalScrollbarWidth);
+            set => Window.ActiveTextEditor.Options.SetVerticalScrollbarEnabledAsync(verticalScrollbarEnabled = value, verticalScrollbarWidth);
             get => verticalScrollbarEnabled;
         }
 
@@ -584,7 +584,7 @@ namespace Ed.Eto {
         public int VerticalScrollbarWidth {
             set {
                 if (VerticalScrollbarEnabled) {
-                    Window.ActiveTextEditor.Options.SetVercicalScrollbarWidthAsync(verticalScrollbarWidth = value);
+                    Window.ActiveTextEditor.Options.SetVerticalScrollbarWidthAsync(verticalScrollbarWidth = value);
                 } else {
                     verticalScrollbarWidth = value;
                 }
@@ -933,14 +933,14 @@ namespace Ed.Eto {
         // Maximum displayed length of decoration messages.
         const int maxDecMsgLength = 50;
 
-        private Task DecorateLineWithMsgAndIconAsync(int lineNumber, string message, int messageMaxDisplayLenght,
+        private Task DecorateLineWithMsgAndIconAsync(int lineNumber, string message, int messageMaxDisplayLength,
                                                     LineDecorationMarginIcon icon, string messageBgColor, string lineBgColor,
                                                     bool showFullMessageInHover, int lightenErrBgPercent) {
             return Window.ActiveTextEditor.Document
                          .DecorateLineWithIconAndRightSideMsgAsync(
                              lineNumber,
                              message,
-                             messageMaxDisplayLenght,
+                             messageMaxDisplayLength,
                              icon.ToString(),
                              messageBgColor,
                              lineBgColor,
@@ -1524,18 +1524,18 @@ namespace Ed.Eto {
                     var pos = await GetCurrentPositionAsync();
                     var lineTextToCursor = Functions.LineTextToCursor(await GetCurrentLineTextAsync(), pos.Item2);
                     var charsToFilterOn = triggers.Select(tpl => tpl.Item1).ToArray();
-                    var rangeToReplawith = Functions.RangeToReplaceWithCompletionItem(
+                    var rangeToReplaceWith = Functions.RangeToReplaceWithCompletionItem(
                         lineTextToCursor, charsToFilterOn, key);
                     CompletionItem currentItem = extAutocompleteWindow.SelectedCompletionItem;
                     switch (currentItem.kind) {
                     case "Snippet":
-                        _ = await RemoveTextAsync(pos.Item1, rangeToReplawith.Item1,
-                          pos.Item1, rangeToReplawith.Item2);
+                        _ = await RemoveTextAsync(pos.Item1, rangeToReplaceWith.Item1,
+                          pos.Item1, rangeToReplaceWith.Item2);
                         _ = await Window.ActiveTextEditor.Document.InsertSnippetAsync(currentItem.insertText);
                         break;
                     default:
                         _ = await ReplaceTextAsync(currentItem.label, pos.Item1,
-                          rangeToReplawith.Item1, pos.Item1, rangeToReplawith.Item2);
+                          rangeToReplaceWith.Item1, pos.Item1, rangeToReplaceWith.Item2);
                         break;
                     }
 

@@ -40,9 +40,9 @@ namespace Ed.Core {
 
         public Task SetMinimapEnabledAsync(bool enabled) => CallAsync("SetMinimapEnabled", enabled);
 
-        public Task SetVercicalScrollbarEnabledAsync(bool enabled, int width) => CallAsync("SetVerticalScrollbarEnabled", enabled, width);
+        public Task SetVerticalScrollbarEnabledAsync(bool enabled, int width) => CallAsync("SetVerticalScrollbarEnabled", enabled, width);
 
-        public Task SetVercicalScrollbarWidthAsync(int width) => CallAsync("SetVerticalScrollbarWidth", width);
+        public Task SetVerticalScrollbarWidthAsync(int width) => CallAsync("SetVerticalScrollbarWidth", width);
 
         public Task SetHorizontalScrollbarEnabledAsync(bool enabled, int width) => CallAsync("SetHorizontalScrollbarEnabled", enabled, width);
 
