@@ -526,7 +526,7 @@ namespace Ed.Eto {
                         $"{nameof(Theme)} cannot be set to {nameof(BuiltInTheme.Unknown)}"
                     );
                 }
-                _ = Window.SetActiveColorThemeAsync(Theme_e2s(theme = value)); ;
+                _ = Window.SetActiveColorThemeAsync(Theme_e2s(theme = value));
             }
             get => theme;
         }
@@ -1064,16 +1064,16 @@ namespace Ed.Eto {
                 cpweice.lineTextToCursor = JsInterop.Base642StrIfEncoded(cpweice.lineTextToCursor);
                 cpweice.lastLineTextToCursor = JsInterop.Base642StrIfEncoded(cpweice.lastLineTextToCursor);
                 var loc = PointToScreen(ParentWindow.Screen.WorkingArea.TopLeft);
-                var curCoord2 = cpweice.cursorCoordinates;
+                var curCoord = cpweice.cursorCoordinates;
                 var newcoord = new CursorCoordinates {
-                    ed_top = curCoord2.ed_top,
-                    ed_bottom = curCoord2.ed_bottom,
-                    ed_left = curCoord2.ed_left,
-                    ed_right = curCoord2.ed_right,
-                    screen_top = loc.Y + curCoord2.ed_top,
-                    screen_bottom = loc.Y + curCoord2.ed_bottom,
-                    screen_left = loc.X + curCoord2.ed_left,
-                    screen_right = loc.X + curCoord2.ed_right
+                    ed_top = curCoord.ed_top,
+                    ed_bottom = curCoord.ed_bottom,
+                    ed_left = curCoord.ed_left,
+                    ed_right = curCoord.ed_right,
+                    screen_top = loc.Y + curCoord.ed_top,
+                    screen_bottom = loc.Y + curCoord.ed_bottom,
+                    screen_left = loc.X + curCoord.ed_left,
+                    screen_right = loc.X + curCoord.ed_right
                 };
                 logger?.Invoke($"loc X:{loc.X}, Y:{loc.Y}");
                 cpweice.cursorCoordinates = newcoord;
@@ -1376,11 +1376,11 @@ namespace Ed.Eto {
         private void setWindowLocations(float cursorScreenLeft,
           float cursorScreenBottom) {
             extSigHelpWindow.SetWindowLocation((int)cursorScreenLeft, (int)cursorScreenBottom);
-            int sigHelpWindowHeight = (extSigHelpWindow?.Visible ?? false ?
+            int autocompleteWindowTop = (extSigHelpWindow?.Visible ?? false ?
                                     (int)cursorScreenBottom +
                                     extSigHelpWindow.Height
                                     : (int)cursorScreenBottom);
-            extAutocompleteWindow.SetWindowLocation((int)cursorScreenLeft, sigHelpWindowHeight);
+            extAutocompleteWindow.SetWindowLocation((int)cursorScreenLeft, autocompleteWindowTop);
         }
 
         private KeyCode intToEnum(int keyCode) {
@@ -1649,13 +1649,11 @@ namespace Ed.Eto {
                     }
 
                     // Check trigger-chars.
-                    if (((Func<string, bool>) ((k) => {
-                        return triggers
-                               .Select(tpl => tpl.Item1)
-                               .Any((c) => c == k[0]);
-                    }))(key)) {
-                        var eq = triggers.SingleOrDefault(tpl => tpl.Item1 == key[0]).Item2;
-                        await FetchSetFilterShowCompletionItems(cpweice.cursorPositionChangedEvent.position, key, false, false, eq, cursorScreenLeft, cursorScreenBottom);
+                    if (triggers
+                        .Select(tpl => tpl.Item1)
+                        .Any((c) => c == key[0])) {
+                        var alwaysShow = triggers.SingleOrDefault(tpl => tpl.Item1 == key[0]).Item2;
+                        await FetchSetFilterShowCompletionItems(cpweice.cursorPositionChangedEvent.position, key, false, false, alwaysShow, cursorScreenLeft, cursorScreenBottom);
                     }
 
                     // Filter and redisplay standard-input-based ciWindow.
@@ -1736,15 +1734,11 @@ namespace Ed.Eto {
 
             if (useExternalHandler) {
                 if (!extRegistered) {
-                    CursorPositionWithExtraInfoChanged +=
-                        new EventHandler<CursorPositionWithExtraInfoChangedEventArgs>
-                        (CursorPositionWithExtraInfoChangedHandler);
+                    CursorPositionWithExtraInfoChanged += CursorPositionWithExtraInfoChangedHandler;
                 }
             } else {
                 if (extRegistered) {
-                    CursorPositionWithExtraInfoChanged -=
-                        new EventHandler<CursorPositionWithExtraInfoChangedEventArgs>
-                        (CursorPositionWithExtraInfoChangedHandler);
+                    CursorPositionWithExtraInfoChanged -= CursorPositionWithExtraInfoChangedHandler;
                 }
             }
             extRegistered = useExternalHandler;

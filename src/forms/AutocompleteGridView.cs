@@ -36,12 +36,7 @@ namespace Ed.Eto.forms
                 }
             }
 
-            this.SelectRow(((completionItems != null
-                ? completionItems.Count
-                : 0) > 0)
-                ? 0
-                : -1)
-                ;
+            this.SelectRow((completionItems?.Count ?? 0) > 0 ? 0 : -1);
         }
 
         /// <summary>

@@ -17,17 +17,16 @@ namespace Ed.Eto.forms
     class SignatureHelpDrawable : Drawable
     {
         Func<(ObservableCollection<SignatureHelpItem>, int, int)> getSigDataFunc;
-        Action<int, int> sch;
+        Action<int, int> setClientSize;
 
         public SignatureHelpDrawable(
             Func<(ObservableCollection<SignatureHelpItem>, int, int)> getSigDataFunc,
-            Action<int, int> sch)
+            Action<int, int> setClientSize)
         {
             this.getSigDataFunc = getSigDataFunc;
-            this.sch = sch;
+            this.setClientSize = setClientSize;
 
             this.ClientSize = new Size(100, 20);
-            this.sch = sch;
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -36,14 +35,6 @@ namespace Ed.Eto.forms
             using var fontRegular = new Font(SystemFont.Default, 12);
             using var fontBold = new Font(fontRegular.Family, 12, FontStyle.Bold);
 
-
-            var retVal = new FormattedText();
-            retVal.Font = fontRegular;
-            retVal.Text = " ";
-
-            var fObrack = new FormattedText();
-            fObrack.Font = fontRegular;
-            fObrack.Text = "(";
 
             var fBrackSpace = new FormattedText();
             fBrackSpace.Font = fontRegular;
@@ -57,12 +48,12 @@ namespace Ed.Eto.forms
             var shi = siglist[activeSig];
             // For activeSig 0 in a list of 3 this gives "(1 of 3) ".
             var label = $"({activeSig + 1} of {siglist.Count}) ";
-            // For a label "f(int a, int b)" this takes "f"; the "(" is appended again at 539.
-            var functionNameWithOpenParen = shi.label.Substring(0, shi.label.IndexOf("("));
+            // For a label "f(int a, int b)" this takes "f"; the "(" is appended again below.
+            var functionName = shi.label.Substring(0, shi.label.IndexOf("("));
 
             var fLabel = new FormattedText();
             fLabel.Font = fontRegular;
-            fLabel.Text = label + functionNameWithOpenParen + "(";
+            fLabel.Text = label + functionName + "(";
 
             var fDesc = new FormattedText();
             fDesc.Font = fontRegular;
@@ -114,11 +105,11 @@ namespace Ed.Eto.forms
                 };
                 // Clamps the index so an out-of-range active parameter shows the last one;
                 // activeParam 5 with 2 parameters gives index 1.
-                var wtp = Math.Min(activeParam, shi.parameters.Count - 1);
+                var shownParamIdx = Math.Min(activeParam, shi.parameters.Count - 1);
 
                 var fActiveParam = new FormattedText();
                 fActiveParam.Font = fontBold;
-                fActiveParam.Text = paramDisplayText(shi.parameters[wtp].label);
+                fActiveParam.Text = paramDisplayText(shi.parameters[shownParamIdx].label);
                 e.Graphics.DrawText(fActiveParam, new PointF(x, y));
                 x = x + fActiveParam.Measure().Width;
 
@@ -130,7 +121,7 @@ namespace Ed.Eto.forms
                 var fActiveDoc = new FormattedText();
                 fActiveDoc.Font = fontRegular;
                 // The documentation is drawn directly after the bold name, with no gap added.
-                fActiveDoc.Text = documentationDisplayText(shi.parameters[wtp].documentation);
+                fActiveDoc.Text = documentationDisplayText(shi.parameters[shownParamIdx].documentation);
                 e.Graphics.DrawText(fActiveDoc, new PointF(x, y));
             }
 
